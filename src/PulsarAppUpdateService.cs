@@ -120,7 +120,7 @@ public class PulsarAppUpdateService
                 {
                     using var reader = File.OpenRead(file.Key);
 
-                    string fileHash = await ComputeHashAsyncX(MD5.Create(), reader, CancellationToken.None, progress);
+                    string fileHash = await CryptoUtils.ComputeHashAsyncX(MD5.Create(), reader, CancellationToken.None, progress);
 
                     if (fileHash != file.Value.Md5Hash)
                         toGo.Add(file.Key, file.Value);
@@ -254,7 +254,7 @@ public class PulsarAppUpdateService
                 await ZipComparer.CompareAndExtract(task.ZipFilePath, task.DestinationDirectory, prog1);
             }
 
-            foreach (var extractedDir in zips.Select(w => Path.Combine(updateDownloadDir, Path.GetFileNameWithoutExtension(w))))
+            foreach (var extractedDir in zips.Select(w => Path.Combine(updateDownloadDir, Path.GetFileNameWithoutExtension(w).Replace(".", "_"))))
             {
                 string exeFile = Directory.GetFiles(extractedDir, "*.exe", SearchOption.TopDirectoryOnly).FirstOrDefault();
 
@@ -315,7 +315,7 @@ public class PulsarAppUpdateService
         return exited;
     }
 
-    private static async Task<FileCheckInfo[]> GetZipContentInfo(string path)
+    internal static async Task<FileCheckInfo[]> GetZipContentInfo(string path)
     {
         var result = new List<FileCheckInfo>();
 
@@ -326,7 +326,7 @@ public class PulsarAppUpdateService
             if (!entry.FullName.EndsWith('/'))
             {
                 using var stream = entry.Open();
-                string md5String = await ComputeHashAsyncX(MD5.Create(), stream, CancellationToken.None);
+                string md5String = await CryptoUtils.ComputeHashAsyncX(MD5.Create(), stream, CancellationToken.None);
                 result.Add(new FileCheckInfo
                 {
                     Checksum = md5String,
@@ -380,7 +380,7 @@ public class PulsarAppUpdateService
         return downloadDirectory;
     }
 
-    private static string EnsureUpdatePathTemp()
+    internal static string EnsureUpdatePathTemp()
     {
         // Prepare download directory
         string downloadDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
@@ -394,34 +394,6 @@ public class PulsarAppUpdateService
         }
 
         return downloadDirectory;
-    }
-
-    private static async Task<string> ComputeHashAsyncX(
-    HashAlgorithm source,
-    Stream input,
-    CancellationToken cancellationToken,
-    IProgress<long>? progress = null)
-    {
-        var buff = new byte[1024 * 1024];
-
-        int readBytes;
-
-        while ((readBytes = await input.ReadAsync(buff)) > 0)
-        {
-            source.TransformBlock(buff, 0, readBytes, null, 0);
-
-
-            progress?.Report(readBytes);
-
-            if (cancellationToken.IsCancellationRequested)
-            {
-                return string.Empty;
-            }
-        }
-
-        source.TransformFinalBlock([], 0, 0);
-
-        return BitConverter.ToString(source.Hash).Replace("-", String.Empty);
     }
 
   

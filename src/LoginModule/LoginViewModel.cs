@@ -59,6 +59,7 @@ public partial class LoginViewModel : ObservableObject
         _credential = new NetworkCredential();
         _tokenSource = new CancellationTokenSource();
         this.semaphore = new SemaphoreSlim(10);
+        PropertyChanged += LoginViewModel_PropertyChanged;
     }
 
     #region Properties
@@ -102,10 +103,10 @@ public partial class LoginViewModel : ObservableObject
     private GA_APLIKACJE[] _applicationItemsSource;
 
     /// <summary>
-    /// Assigned only in RestoreLastLoginData from the stored user@source pair. It also prefixes the
-    /// registry value name under which the password is stored.
+    /// Restored in RestoreLastLoginData from the stored user@source pair and set by the window's
+    /// login box. It also prefixes the registry value name under which the password is stored.
     /// </summary>
-    private string? UserName;
+    public string? UserName { get; set; }
 
     /// <summary>
     /// The password is held in a NetworkCredential, so the Password property below raises
@@ -726,7 +727,7 @@ public partial class LoginViewModel : ObservableObject
                     var fileDest = dest = Path.Combine(downloadsPath, file.Md5Hash);
                     using (var fw = File.OpenWrite(fileDest))
                     {
-                        await DbUtils.DownloadBlobAsync(
+                        await _updateService.DownloadBlobAsync(
                             conn, "ga_wersje", "zawartosc_wersji", "id_wersji_pliku", file.CurrentVersionId, fw, _token.Value, progress, md5);
 
                         var hash = md5.Hash;
@@ -866,6 +867,7 @@ public partial class LoginViewModel : ObservableObject
                     .GroupBy(p => p.GetId())
                     .ToDictionary(p => p.Key, p => p.First());
         DataSourceItemsSource = ds;
+        RestoreLastLoginData();
         RestoreDataSource();
         if (!ds.ContainsKey(DataSource ?? string.Empty))
         {
