@@ -49,6 +49,7 @@ public class Form1: Form
         this.labelApplication.Text = "Application";
         this.labelApplication.Size = new System.Drawing.Size(214, 17);
         this.labelApplication.Appearance.FontSizeDelta = 2;
+        this.labelApplication.AutoSizeMode = LabelAutoSizeMode.Vertical;
         this.cbApplication.Size = new System.Drawing.Size(214, 26);
         this.cbApplication.Properties.Appearance.FontSizeDelta = 4;
         this.btnAccept.Text = "Accept";
