@@ -823,7 +823,9 @@ public partial class LoginViewModel : ObservableObject
         {
             var files2 = files.ToDictionary(p => p, p => string.Empty);
             // oblicz hash wszystkiego
-            await Parallel.ForEachAsync(files2, async (f, c) =>
+            // Runs over a copy: on .NET Framework, writing a value counts as changing the
+            // dictionary, which would end an enumeration of the dictionary itself.
+            await Parallel.ForEachAsync(files2.ToArray(), async (f, c) =>
             {
                 using var fo = new MemoryStream(File.ReadAllBytes(f.Key));
                 using var filestore = File.OpenRead(f.Key);

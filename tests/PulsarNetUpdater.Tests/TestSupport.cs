@@ -20,8 +20,16 @@ internal static class TestSupport
     public const string Reachable = "LOCALHOST:1521/PULSAR#PULSAR";
     public const string Unreachable = "LOCALHOST:1529/PULSAR#OFFLINE";
 
-    public static string ProgramPath { get; } = Path.GetFullPath(typeof(TestSupport).Assembly
-        .GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "ProgramPath").Value!);
+    /// <summary>
+    /// The built program beside the tests (xunit runs the tests from a shadow copy).
+    /// </summary>
+    public static string ProgramPath { get; } = Path.Combine(
+        Path.GetDirectoryName(new Uri(typeof(TestSupport).Assembly.CodeBase).LocalPath)!, "PulsarNetUpdater.exe");
+
+    public static string ProgramDirectory => Path.GetDirectoryName(ProgramPath)!;
+
+    public static byte[] SeededFile(string fileName) => File.ReadAllBytes(Path.Combine(typeof(TestSupport).Assembly
+        .GetCustomAttributes<AssemblyMetadataAttribute>().Single(a => a.Key == "SeedPath").Value!, fileName));
 
     public static string AppData { get; } = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 
@@ -60,6 +68,43 @@ internal static class TestSupport
             throw new TimeoutException($"{string.Join(" ", args)} did not end");
         }
         return process.ExitCode;
+    }
+
+    /// <summary>
+    /// Copies the built program with everything beside it.
+    /// </summary>
+    public static void CopyProgramTo(string directory)
+    {
+        Directory.CreateDirectory(directory);
+        foreach (var file in Directory.GetFiles(ProgramDirectory))
+        {
+            File.Copy(file, Path.Combine(directory, Path.GetFileName(file)), true);
+        }
+    }
+
+    /// <summary>
+    /// Waits up to 60 s for the condition.
+    /// </summary>
+    public static bool WaitUntil(Func<bool> condition)
+    {
+        var end = DateTime.Now.AddSeconds(60);
+        while (!condition())
+        {
+            if (DateTime.Now > end) return false;
+            Thread.Sleep(250);
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Ends every process that runs from the file, as the WMI query of -updateOld= sees them.
+    /// </summary>
+    public static void KillProcessesOf(string path)
+    {
+        foreach (var info in Program.GetProcessesLockingFile(path))
+        {
+            try { Process.GetProcessById(info.Id).Kill(); } catch (ArgumentException) { }
+        }
     }
 
     public static string NewTempDirectory()

@@ -42,7 +42,7 @@ internal sealed class ProgramDomain : IDisposable
 
     public ProgramDomain()
     {
-        var programPath = Path.Combine(Path.GetDirectoryName(new Uri(typeof(ProgramDomain).Assembly.CodeBase).LocalPath)!, "PulsarNetUpdater.exe");
+        var programPath = TestSupport.ProgramPath;
         domain = AppDomain.CreateDomain("program", null, new AppDomainSetup
         {
             ApplicationBase = Path.GetDirectoryName(programPath),
