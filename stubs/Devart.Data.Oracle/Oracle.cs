@@ -11,7 +11,7 @@ using NpgsqlTypes;
 
 namespace Devart.Data.Oracle;
 
-public enum OracleDbType { Blob, Clob, NClob, Raw, VarChar, NVarChar, Number, Integer, Date, TimeStamp }
+public enum OracleDbType { Blob, Clob }
 
 public class OracleConnectionStringBuilder : DbConnectionStringBuilder
 {
@@ -128,14 +128,7 @@ public class OracleParameter : NpgsqlParameter
         set
         {
             _type = value;
-            NpgsqlDbType = value switch
-            {
-                OracleDbType.Blob or OracleDbType.Raw => NpgsqlDbType.Bytea,
-                OracleDbType.Number => NpgsqlDbType.Numeric,
-                OracleDbType.Integer => NpgsqlDbType.Integer,
-                OracleDbType.Date or OracleDbType.TimeStamp => NpgsqlDbType.Timestamp,
-                _ => NpgsqlDbType.Text
-            };
+            NpgsqlDbType = value == OracleDbType.Blob ? NpgsqlDbType.Bytea : NpgsqlDbType.Text;
         }
     }
 }
