@@ -13,9 +13,11 @@ namespace PulsarNetUpdater.Tests;
 public class WindowTests
 {
     [Fact]
-    public async Task WindowListsSourcesAndApplicationsChecksSourcesAndCancelEndsTheHost()
+    public async Task WindowListsSourcesAndApplicationsChecksSourcesLogsInAndCancelEndsTheHost()
     {
         TestSupport.ResetUserRegistry();
+        var launcher = Path.Combine(TestSupport.AppData, "Pulsar", "PulsarLauncher");
+        if (Directory.Exists(launcher)) Directory.Delete(launcher, true);
         using var program = new ProgramDomain();
         var driver = program.Driver;
 
@@ -26,6 +28,11 @@ public class WindowTests
         driver.Click("Check data sources");
         Assert.True(driver.WaitForItems(0, 1));
         Assert.Equal([TestSupport.Reachable], driver.Items(0));
+
+        driver.Type(0, "JKOWALSKI");
+        driver.Type(1, "Haslo123");
+        driver.Click("Zaloguj");
+        Assert.True(TestSupport.WaitUntil(() => File.Exists(Path.Combine(launcher, "PULSAR", "Pulsar.Net.dll"))));
 
         driver.Click("Cancel");
         Assert.Same(program.Run, await Task.WhenAny(program.Run, Task.Delay(TimeSpan.FromSeconds(30))));
@@ -113,6 +120,11 @@ public class WindowDriver : MarshalByRefObject
         viewModel.LoadDataAsync().GetAwaiter().GetResult();
         return [viewModel.DataSource!, .. viewModel.DataSourceItemsSource.Keys.OrderBy(k => k)];
     }
+
+    /// <summary>
+    /// Fills a text box: 0 the user name, 1 the password.
+    /// </summary>
+    public void Type(int box, string text) => OnWindow(w => All(w).OfType<TextEdit>().ElementAt(box).Text = text);
 
     public void Click(string text) => OnWindow(w =>
     {
