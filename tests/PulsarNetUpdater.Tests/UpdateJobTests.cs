@@ -73,6 +73,18 @@ public class UpdateJobTests
 
         Assert.Equal(TestSupport.SeededFile("Pulsar.Net.dll"), File.ReadAllBytes(Path.Combine(cache, "Pulsar.Net.dll")));
         Assert.Equal(0, downloadProgress);
+
+        // A _downloads copy whose content no longer fits its hash name is dropped and the file
+        // downloaded again.
+        File.Delete(Path.Combine(cache, "Pulsar.Net.dll"));
+        var copy = Directory.GetFiles(Path.Combine(launcher, "_downloads")).Single(f => new FileInfo(f).Length > 1000);
+        File.WriteAllText(copy, "broken");
+
+        await again.LoginCommand.ExecuteAsync(null);
+
+        Assert.Equal(TestSupport.SeededFile("Pulsar.Net.dll"), File.ReadAllBytes(Path.Combine(cache, "Pulsar.Net.dll")));
+        Assert.Equal(TestSupport.SeededFile("Pulsar.Net.dll"), File.ReadAllBytes(copy));
+        Assert.True(downloadProgress > 0);
     }
 
     [Fact]
