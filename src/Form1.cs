@@ -159,7 +159,7 @@ public class Form1: Form
                     loginView.ProgressBarControl.Properties.Maximum = viewModel.ProgressMaximum;
                     break;
                 case nameof(LoginViewModel.CurrentProgress):
-                    loginView.ProgressBarControl.Position = Math.Min(viewModel.CurrentProgress, viewModel.ProgressMaximum);
+                    loginView.ProgressBarControl.Position = viewModel.CurrentProgress;
                     break;
             }
         }

@@ -45,23 +45,19 @@ public class WindowsFormsHostedService<TForm>(IServiceProvider services, IHostAp
         });
         thread.SetApartmentState(ApartmentState.STA);
         thread.Start();
-        lifetime.ApplicationStopping.Register(CloseForm);
         return Task.CompletedTask;
     }
 
+    /// <summary>
+    /// Runs when the host stops (OnCancel and OnAcceptAsync call StopApplication).
+    /// </summary>
     public async Task StopAsync(CancellationToken cancellationToken)
     {
-        CloseForm();
-        await Task.WhenAny(_loopEnded.Task, Task.Delay(Timeout.Infinite, cancellationToken));
-    }
-
-    private void CloseForm()
-    {
-        var form = _form;
-        if (form is { IsHandleCreated: true })
+        if (_form is { IsHandleCreated: true } form)
         {
             form.OnOwnThread(form.Close);
         }
+        await Task.WhenAny(_loopEnded.Task, Task.Delay(Timeout.Infinite, cancellationToken));
     }
 }
 
