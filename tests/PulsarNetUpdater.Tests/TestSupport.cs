@@ -83,11 +83,11 @@ internal static class TestSupport
     }
 
     /// <summary>
-    /// Waits up to 60 s for the condition.
+    /// Waits up to that many seconds for the condition.
     /// </summary>
-    public static bool WaitUntil(Func<bool> condition)
+    public static bool WaitUntil(Func<bool> condition, int seconds = 60)
     {
-        var end = DateTime.Now.AddSeconds(60);
+        var end = DateTime.Now.AddSeconds(seconds);
         while (!condition())
         {
             if (DateTime.Now > end) return false;

@@ -86,23 +86,18 @@ public class WindowDriver : MarshalByRefObject
     /// <summary>
     /// Waits until the combo box lists that many values; -1 waits for the window.
     /// </summary>
-    public bool WaitForItems(int combo, int count)
+    public bool WaitForItems(int combo, int count) => TestSupport.WaitUntil(() =>
     {
-        var end = DateTime.Now.AddSeconds(30);
-        while (DateTime.Now < end)
+        try
         {
-            try
-            {
-                if (count < 0 ? Window != null : Items(combo).Length == count) return true;
-            }
-            catch (InvalidOperationException)
-            {
-                // The window is not open yet.
-            }
-            Thread.Sleep(200);
+            return count < 0 ? Window != null : Items(combo).Length == count;
         }
-        return false;
-    }
+        catch (InvalidOperationException)
+        {
+            // The window is not open yet.
+            return false;
+        }
+    }, 30);
 
     /// <summary>
     /// The values listed by the window's combo boxes: 0 the data sources, 1 the applications.
