@@ -27,7 +27,7 @@ namespace DevExpress.Utils.Layout
         public StackPanelLayoutDirection LayoutDirection
         {
             get => direction;
-            set { direction = value; FlowDirection = value == StackPanelLayoutDirection.TopDown ? FlowDirection.TopDown : FlowDirection.LeftToRight; PerformLayout(); }
+            set { direction = value; PerformLayout(); }
         }
 
         // Keeps a 10-pixel indent inside the panel's edges.
