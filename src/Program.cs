@@ -117,15 +117,15 @@ internal static class Program
                         try
                         {
                             // Reading MainModule can throw for processes that cannot be inspected;
-                            // the empty catch skips those. An empty module path skips the
+                            // the catch waits on those too. An empty module path skips the
                             // comparison, so that process is still waited on.
                             var prcFName = prc.MainModule?.FileName;
                             if (prcFName?.Length > 0)
                             {
                                 FileInfo prcFInfo = new FileInfo(prcFName);
                                 FileInfo fInfo = new FileInfo(fileName);
-                                // Full paths are compared as plain case-sensitive strings.
-                                if (prcFInfo.FullName != fInfo.FullName)
+                                // Full paths are compared ignoring case, as Windows paths are.
+                                if (!string.Equals(prcFInfo.FullName, fInfo.FullName, StringComparison.OrdinalIgnoreCase))
                                 {
                                     continue;
                                 }
@@ -134,6 +134,13 @@ internal static class Program
                         }
                         catch (Exception)
                         {
+                            try
+                            {
+                                await prc.WaitForExitAsync();
+                            }
+                            catch (Exception)
+                            {
+                            }
                         }
                     }
                 }
@@ -142,7 +149,7 @@ internal static class Program
                 File.Copy(Environment.ProcessPath!, destFilename, true);
                 File.Replace(destFilename, fileName, null);
                 List<string> argss = [];
-                // Forwards the remaining arguments without the -update one, joined with spaces;
+                // Forwards the remaining arguments without the -update one, as an argument list;
                 // e.g. "-update=C:\a.exe -d PROD -y" relaunches the target with "-d PROD -y".
                 foreach (var arg in args[1..].ToArray())
                 {
@@ -151,13 +158,14 @@ internal static class Program
                         argss.Add(arg);
                     }
                 }
-                Process.Start(new ProcessStartInfo
+                var startInfo = new ProcessStartInfo
                 {
                     FileName = fileName,
                     WorkingDirectory = Path.GetDirectoryName(fileName),
-                    UseShellExecute = true,
-                    Arguments = string.Join(" ", argss)
-                });
+                    UseShellExecute = true
+                };
+                argss.ForEach(startInfo.ArgumentList.Add);
+                Process.Start(startInfo);
                 return (int)ExitCodes.Success;
             }
         }
@@ -253,15 +261,19 @@ internal static class Program
     {
         // Queries WMI through System.Management. A missing ExecutablePath formats to "", so
         // processes without a readable path are dropped.
-        ProcessInfo[] localByName = new System.Management.ManagementObjectSearcher("SELECT ProcessId, Name, ExecutablePath FROM Win32_Process")
-                                    .Get()
+        using var searcher = new System.Management.ManagementObjectSearcher("SELECT ProcessId, Name, ExecutablePath FROM Win32_Process");
+        using var processObjects = searcher.Get();
+        ProcessInfo[] localByName = processObjects
                                     .OfType<System.Management.ManagementObject>()
                                     .Select(w =>
-                                    new ProcessInfo
                                     {
-                                        Id = Convert.ToInt32(w["ProcessId"]),
-                                        Name = $"{w["Name"]}",
-                                        ExecutablePath = $"{w["ExecutablePath"]}"
+                                        using (w)
+                                            return new ProcessInfo
+                                            {
+                                                Id = Convert.ToInt32(w["ProcessId"]),
+                                                Name = $"{w["Name"]}",
+                                                ExecutablePath = $"{w["ExecutablePath"]}"
+                                            };
                                     })
                                     .Where(w => !string.IsNullOrWhiteSpace(w.ExecutablePath))
                                     .ToArray();

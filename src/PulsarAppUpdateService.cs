@@ -84,7 +84,7 @@ public class PulsarAppUpdateService
             {
                 toCheckHash.Add(isDxLib ? destinationDXFilePath : destinationFilePath, file);
             }
-            else if (File.Exists(destinationFilePath) && new FileInfo(destinationFilePath).Length == file.FileSize)
+            else if (!isDxLib && File.Exists(destinationFilePath) && new FileInfo(destinationFilePath).Length == file.FileSize)
             {
                 toCheckHash.Add(isDxLib ? destinationDXFilePath : destinationFilePath, file);
             }
@@ -275,7 +275,8 @@ public class PulsarAppUpdateService
             // Start application
             Process.Start(new ProcessStartInfo { FileName = startPath, WorkingDirectory = Path.GetDirectoryName(startPath) });
 
-            return await WaitForProcess(startPath, CancellationToken.None);
+            // Gives up after 10 s when the program is not seen running, e.g. when it ended at once.
+            return await WaitForProcess(startPath, new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token);
         }
         else
         {
@@ -309,7 +310,8 @@ public class PulsarAppUpdateService
                 }
             }
 
-            await Task.Delay(200, token); // Polling interval
+            Array.ForEach(processes, p => p.Dispose());
+            await Task.Delay(200); // Polling interval; the loop's condition ends it once cancelled
         }
 
         return exited;
@@ -467,12 +469,13 @@ public class PulsarAppUpdateService
 
                         // Wait for hashing to finish
                         await hashTask;
-
-                        hash?.TransformFinalBlock([], 0, 0);
                     }
                 }
             }
         }
+
+        // Also finalized for an empty blob or a missing row, so that the hash can be read.
+        hash?.TransformFinalBlock([], 0, 0);
     }
 
     static string CheckName2(string str)

@@ -587,13 +587,13 @@ public partial class LoginViewModel : ObservableObject
             Server = ExtractDataSource(this.DataSource)
         }.ToString();
 
-        var conn = new Devart.Data.Oracle.OracleConnection(connectionString);
+        using var conn = new Devart.Data.Oracle.OracleConnection(connectionString);
         var dest = string.Empty;
         try
         {
             // Open runs on a pool thread and is abandoned after 10 s or when the login token is
-            // cancelled. Either case throws into the catch below, after which the registry saves
-            // still run.
+            // cancelled. Either case throws into the catch below, which fails the command without
+            // the registry saves.
             await Task.Run(conn.OpenAsync, token).WaitAsync(TimeSpan.FromSeconds(10), _token.Value);
 
             object queryParams1 = new
@@ -681,6 +681,11 @@ public partial class LoginViewModel : ObservableObject
             // First deletes every _downloads file whose name does not match its own MD5, so the
             // reuse step below copies only intact hash-named files.
             await DeleteInvalidCacheAsync();
+            // Stores user@source and the encrypted password once the sign-in has succeeded, before
+            // the returns taken when nothing is left to download. A failure before this point
+            // fails the command instead.
+            SaveDataSourceInReg();
+            SavePasswordToReg();
             if (toGo.Count == 0)
                 return;
 
@@ -757,11 +762,8 @@ public partial class LoginViewModel : ObservableObject
             {
                 File.Delete(dest);
             }
+            throw;
         }
-        // Stores user@source and the encrypted password both after a finished sync and after a
-        // caught failure.
-        SaveDataSourceInReg();
-        SavePasswordToReg();
         Console.WriteLine("");
     }
 

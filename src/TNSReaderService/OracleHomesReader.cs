@@ -40,14 +40,14 @@ public class OracleHomesReader : ITnsReaderService
 
     private IEnumerable<OracleHomeInfo> GetOracleHomes32()
     {
-        var key32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-        return GetOracleHomesFromRegistry(key32);
+        using var key32 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+        return GetOracleHomesFromRegistry(key32).ToArray();
     }
 
     private IEnumerable<OracleHomeInfo> GetOracleHomes64()
     {
-        var key64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-        return GetOracleHomesFromRegistry(key64);
+        using var key64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+        return GetOracleHomesFromRegistry(key64).ToArray();
     }
 
     /// <summary>
@@ -68,7 +68,7 @@ public class OracleHomesReader : ITnsReaderService
     /// </summary>
     private static IEnumerable<OracleHomeInfo> GetOracleHomesFromRegistry(RegistryKey key)
     {
-        var rgkAllHome = key.OpenSubKey(@"SOFTWARE\ORACLE");
+        using var rgkAllHome = key.OpenSubKey(@"SOFTWARE\ORACLE");
         if (rgkAllHome == null) yield break;
         foreach (string keyName in rgkAllHome.GetSubKeyNames())
         {
@@ -105,12 +105,13 @@ public class OracleHomesReader : ITnsReaderService
             .ToDictionary(p => p.Key, p => p.First());
 
         HashSet<string> tnsFilesPaths = new HashSet<string>(oracleHomes.Select(w => w.TnsFilePath), StringComparer.OrdinalIgnoreCase);
-        // For each PATH directory, both its network\admin\tnsnames.ora and the directory itself
-        // become candidates; paths that are not existing files are skipped later by File.Exists.
+        // For each PATH directory, both its network\admin\tnsnames.ora and a tnsnames.ora directly
+        // in it become candidates; paths that are not existing files are skipped later by
+        // File.Exists.
         foreach (string path in GetSystemPath())
         {
             tnsFilesPaths.Add(Path.Combine(path, @"network\admin\tnsnames.ora"));
-            tnsFilesPaths.Add(path);
+            tnsFilesPaths.Add(Path.Combine(path, "tnsnames.ora"));
         }
         tnsFilesPaths.Add(Path.Combine(Path.GetDirectoryName(Environment.ProcessPath), "tnsnames.ora"));
         tnsFilesPaths.Add(@"C:\orant\net80\admin\tnsnames.ora");
@@ -150,8 +151,8 @@ public class OracleHomesReader : ITnsReaderService
     {
         // An empty machine name opens the local machine's hive; when the key is missing, the
         // result is an empty string.
-        var remote = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, string.Empty);
-        var key = remote.OpenSubKey(@"SOFTWARE\\ORACLE");
+        using var remote = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, string.Empty);
+        using var key = remote.OpenSubKey(@"SOFTWARE\\ORACLE");
         return key is not null ? Convert.ToString(key.GetValue("LOCAL")).ToUpper() : string.Empty;
     }
 }

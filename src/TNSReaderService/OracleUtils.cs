@@ -28,8 +28,8 @@ public static partial class OracleUtils
 			serviceName = parts[1];
 			string[] hostParts = parts[0].Split([":"], StringSplitOptions.RemoveEmptyEntries);
 			host = hostParts[0];
-			if (hostParts.Length == 2 && !string.IsNullOrWhiteSpace(hostParts[1]))
-				port = Convert.ToInt32(hostParts[1]);
+			if (hostParts.Length == 2 && !string.IsNullOrWhiteSpace(hostParts[1]) && !int.TryParse(hostParts[1], out port))
+				return false;
 			return true;
 		}
 		return false;

@@ -30,8 +30,8 @@ public class TnsParser
 		TnsEntry[] tnsEntries = ParseTextNew(text);
 		foreach (var item in tnsEntries)
 		{
-			// Each entry records the full path of the parsed file in HomePath.
-			item.HomePath = item.HomePath = new FileInfo(fileName).FullName;
+			// Each entry records the full path of the parsed file in TnsNamesFilePath and HomePath.
+			item.TnsNamesFilePath = item.HomePath = new FileInfo(fileName).FullName;
 		}
 		return tnsEntries;
 	}
@@ -86,8 +86,9 @@ public class TnsParser
 		List<TnsEntry> result = [];
 		// Example: "A,B=(DESCRIPTION=(...(HOST=h)...))C=(DESCRIPTION=(...))" splits into "A,B=(",
 		// "=(...(HOST=h)...))C=(" and "=(...))", so piece i-1 holds the names for the block in
-		// piece i.
-		var lines = Regex.Replace(text, @"\s+", string.Empty).ToUpper().Split(["DESCRIPTION"], StringSplitOptions.RemoveEmptyEntries);
+		// piece i. A failover list "A=(DESCRIPTION_LIST=(DESCRIPTION=...)(DESCRIPTION=...))" is read
+		// as "A=((DESCRIPTION=...)(DESCRIPTION=...))", so A gets its first description.
+		var lines = Regex.Replace(text, @"\s+", string.Empty).ToUpper().Replace("DESCRIPTION_LIST=(", "(").Split(["DESCRIPTION"], StringSplitOptions.RemoveEmptyEntries);
 		List<Tuple<string, string>> names2Parts = new();
 
 		if (lines.Length > 1)
@@ -99,10 +100,11 @@ public class TnsParser
 				string descriptionLine = lines[i];
 				// Names lie between the last ')' of the previous piece (or its start, since
 				// -1+1=0) and its last '='. In the example, "A,B=(" gives "A,B", and the second
-				// piece gives "C".
+				// piece gives "C". A piece whose last '=' lies before its last ')' ends inside an
+				// entry with several descriptions and gives no names.
 				int firstEqualSignIndex0 = namesPrevLine.LastIndexOf(')') + 1;
 				int lastEqualSignIndex = namesPrevLine.LastIndexOf('=');
-				string[] nameStrings = namesPrevLine.Substring(firstEqualSignIndex0, lastEqualSignIndex - firstEqualSignIndex0).Split(',', StringSplitOptions.RemoveEmptyEntries);
+				string[] nameStrings = namesPrevLine.Substring(firstEqualSignIndex0, Math.Max(0, lastEqualSignIndex - firstEqualSignIndex0)).Split(',', StringSplitOptions.RemoveEmptyEntries);
 				string.Join(", ", nameStrings.Select(p => p.Trim()));
 
 				// The block runs from the first '(' to the last ')', which cuts off the trailing

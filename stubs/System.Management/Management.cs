@@ -11,9 +11,12 @@ using System.Text.RegularExpressions;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         readonly string query;
+
+        // Nothing is held between calls here; WMI's releases its COM objects.
+        public void Dispose() { }
 
         public ManagementObjectSearcher(string queryString) => query = queryString;
 
@@ -58,15 +61,17 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
+        public void Dispose() { }
         readonly List<ManagementObject> items;
         internal ManagementObjectCollection(List<ManagementObject> items) => this.items = items;
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
+        public void Dispose() { }
         readonly Dictionary<string, object?> values;
         internal ManagementObject(Dictionary<string, object?> values) => this.values = values;
         public object? this[string propertyName] => values[propertyName];

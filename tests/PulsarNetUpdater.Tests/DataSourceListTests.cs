@@ -19,6 +19,10 @@ public class DataSourceListTests
                 (CONNECT_DATA = (SERVICE_NAME = PULSAR)))
             ARCHIWUM, ARCH2 = (DESCRIPTION = (ADDRESS = (PROTOCOL = TCP)(HOST = localhost)(PORT = 1521))
                 (CONNECT_DATA = (SID = ARCH)))
+            # A failover list: the first description is the one used.
+            ZAPAS = (DESCRIPTION_LIST =
+                (DESCRIPTION = (ADDRESS = (PROTOCOL = TCP)(HOST = localhost)(PORT = 1521)) (CONNECT_DATA = (SERVICE_NAME = ZAPAS)))
+                (DESCRIPTION = (ADDRESS = (PROTOCOL = TCP)(HOST = zapas)(PORT = 1521)) (CONNECT_DATA = (SERVICE_NAME = ZAPAS))))
             """);
         const string homeKey = @"SOFTWARE\ORACLE\KEY_PulsarTests";
         using (var key = Registry.LocalMachine.CreateSubKey(homeKey))
@@ -33,7 +37,7 @@ public class DataSourceListTests
             var dataSources = program.Driver.LoadDataSources("arch2");
 
             Assert.Equal("LOCALHOST:1521/ARCH#ARCH2", dataSources[0]);
-            Assert.Equal(["LOCALHOST:1521/ARCH#ARCH2", "LOCALHOST:1521/ARCH#ARCHIWUM", TestSupport.Reachable, TestSupport.Unreachable], dataSources.Skip(1));
+            Assert.Equal(["LOCALHOST:1521/ARCH#ARCH2", "LOCALHOST:1521/ARCH#ARCHIWUM", TestSupport.Reachable, "LOCALHOST:1521/ZAPAS#ZAPAS", TestSupport.Unreachable], dataSources.Skip(1));
         }
         finally
         {

@@ -9,7 +9,7 @@ namespace PulsarNetUpdater.Tests;
 public class UpdateJobTests
 {
     [Fact]
-    public void AutoAcceptUpdatesTheApplicationStartsItAndEndsTheHost()
+    public async Task AutoAcceptUpdatesTheApplicationStartsItAndEndsTheHost()
     {
         TestSupport.ResetUserRegistry();
         var updateDirectory = Path.Combine(TestSupport.ProgramDirectory, "PULSAR-PULSAR_ERP");
@@ -33,6 +33,9 @@ public class UpdateJobTests
         var application = Path.Combine(updateDirectory, "Pulsar_Erp");
         Assert.Contains($"folder {application}", File.ReadAllText(Path.Combine(application, "started.txt")));
         Assert.Equal("1200@LOCALHOST:1521/PULSAR", File.ReadAllText(marker));
+
+        // A started program that is never seen running ends the wait once its time is up.
+        Assert.False(await PulsarAppUpdateService.WaitForProcess(Path.Combine(updateDirectory, "Brak.exe"), new CancellationTokenSource(1000).Token));
     }
 
     [Fact]
@@ -42,6 +45,15 @@ public class UpdateJobTests
         var launcher = Path.Combine(TestSupport.AppData, "Pulsar", "PulsarLauncher");
         if (Directory.Exists(launcher)) Directory.Delete(launcher, true);
         var cache = Path.Combine(launcher, "PULSAR");
+        // A rejected password fails the command and is not remembered.
+        var rejected = TestSupport.CreateViewModel(new AppParams());
+        rejected.DataSource = TestSupport.Reachable;
+        rejected.UserName = "JKOWALSKI";
+        rejected.Password = "Zle";
+        await Assert.ThrowsAnyAsync<Exception>(() => rejected.LoginCommand.ExecuteAsync(null));
+        Assert.Null(Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\Pulsar", "LastLoginData", null));
+        Assert.Null(Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\Pulsar\Cred", "JKOWALSKI@LOCALHOST:1521/PULSAR", null));
+
         var viewModel = TestSupport.CreateViewModel(new AppParams());
         viewModel.DataSource = TestSupport.Reachable;
         viewModel.UserName = "JKOWALSKI";
@@ -68,11 +80,13 @@ public class UpdateJobTests
         var downloadProgress = 0;
         again.PropertyChanged += (s, e) => downloadProgress += e.PropertyName == nameof(again.CurrentProgress) ? 1 : 0;
         again.CanLogin = true;
+        TestSupport.ResetUserRegistry();
 
         await again.LoginCommand.ExecuteAsync(null);
 
         Assert.Equal(TestSupport.SeededFile("Pulsar.Net.dll"), File.ReadAllBytes(Path.Combine(cache, "Pulsar.Net.dll")));
         Assert.Equal(0, downloadProgress);
+        Assert.Equal("JKOWALSKI@" + TestSupport.Reachable, Registry.GetValue(@"HKEY_CURRENT_USER\SOFTWARE\Pulsar", "LastLoginData", null));
 
         // A _downloads copy whose content no longer fits its hash name is dropped and the file
         // downloaded again.
