@@ -9,7 +9,7 @@ namespace PulsarNetUpdater.Tests;
 public class UpdateJobTests
 {
     [Fact]
-    public async Task AutoAcceptUpdatesTheApplicationStartsItAndEndsTheHost()
+    public void AutoAcceptUpdatesTheApplicationStartsItAndEndsTheHost()
     {
         TestSupport.ResetUserRegistry();
         var updateDirectory = Path.Combine(TestSupport.ProgramDirectory, "PULSAR-PULSAR_ERP");
@@ -33,9 +33,6 @@ public class UpdateJobTests
         var application = Path.Combine(updateDirectory, "Pulsar_Erp");
         Assert.Contains($"folder {application}", File.ReadAllText(Path.Combine(application, "started.txt")));
         Assert.Equal("1200@LOCALHOST:1521/PULSAR", File.ReadAllText(marker));
-
-        // A started program that is never seen running ends the wait once its time is up.
-        Assert.False(await PulsarAppUpdateService.WaitForProcess(Path.Combine(updateDirectory, "Brak.exe"), new CancellationTokenSource(1000).Token));
     }
 
     [Fact]

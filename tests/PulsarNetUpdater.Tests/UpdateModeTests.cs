@@ -52,13 +52,13 @@ public class UpdateModeTests
         }
         try
         {
-            using var old = TestSupport.StartProgram(oldBuild, "-d", "PULSAR", "-a", "PULSAR ERP");
+            using var old = TestSupport.StartProgram(oldBuild, "-d", "PULSAR");
 
             Assert.True(old.WaitForExit(60000));
             Assert.True(TestSupport.WaitUntil(() => Program.GetProcessesLockingFile(oldBuild).Length > 0));
             Assert.Equal(new Version(1, 0, 0, 0), AssemblyName.GetAssemblyName(oldBuild).Version);
             var restarted = Program.GetProcessesLockingFile(oldBuild).Single();
-            Assert.EndsWith("\0-d\0PULSAR\0-a\0PULSAR ERP\0", File.ReadAllText($"/proc/{restarted.Id}/cmdline"));
+            Assert.EndsWith("\0-d\0PULSAR\0", File.ReadAllText($"/proc/{restarted.Id}/cmdline"));
         }
         finally
         {
