@@ -13,7 +13,7 @@ public static class CryptoUtils
     /// Hashes the stream in 1 MB blocks, reporting each block's length, and returns the hash as
     /// upper-case hex without dashes; a cancelled run returns an empty string.
     /// </summary>
-    public static async Task<string> ComputeHashAsyncX(
+    public static async Task<string> ComputeHashAsync(
     HashAlgorithm source,
     Stream input,
     CancellationToken cancellationToken,
@@ -44,6 +44,6 @@ public static class CryptoUtils
     public static string Encrypt(string plainText)
         => Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(plainText), null, DataProtectionScope.CurrentUser));
 
-    public static string Derypt(string cipherText)
+    public static string Decrypt(string cipherText)
         => Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(cipherText), null, DataProtectionScope.CurrentUser));
 }

@@ -39,7 +39,7 @@ public class PulsarAppUpdateService
         };
 
 
-    public async Task<bool> RunUodate(IDbConnection conn, string appName, string appDirectory, string instanceName, string uniqueName)
+    public async Task<bool> RunUpdate(IDbConnection conn, string appName, string appDirectory, string instanceName, string uniqueName)
     {
         string updateDownloadDir = Path.Combine(Path.GetDirectoryName(Environment.ProcessPath), uniqueName);
 
@@ -120,7 +120,7 @@ public class PulsarAppUpdateService
                 {
                     using var reader = File.OpenRead(file.Key);
 
-                    string fileHash = await CryptoUtils.ComputeHashAsyncX(MD5.Create(), reader, CancellationToken.None, progress);
+                    string fileHash = await CryptoUtils.ComputeHashAsync(MD5.Create(), reader, CancellationToken.None, progress);
 
                     if (fileHash != file.Value.Md5Hash)
                         toGo.Add(file.Key, file.Value);
@@ -328,7 +328,7 @@ public class PulsarAppUpdateService
             if (!entry.FullName.EndsWith('/'))
             {
                 using var stream = entry.Open();
-                string md5String = await CryptoUtils.ComputeHashAsyncX(MD5.Create(), stream, CancellationToken.None);
+                string md5String = await CryptoUtils.ComputeHashAsync(MD5.Create(), stream, CancellationToken.None);
                 result.Add(new FileCheckInfo
                 {
                     Checksum = md5String,

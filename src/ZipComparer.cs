@@ -40,6 +40,6 @@ public static class ZipComparer
             return false;
 
         using var stream = File.OpenRead(path);
-        return await CryptoUtils.ComputeHashAsyncX(MD5.Create(), stream, CancellationToken.None) == check.Checksum;
+        return await CryptoUtils.ComputeHashAsync(MD5.Create(), stream, CancellationToken.None) == check.Checksum;
     }
 }

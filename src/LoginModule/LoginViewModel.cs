@@ -212,7 +212,7 @@ public partial class LoginViewModel : ObservableObject
     }
     #endregion
 
-    #region OnSelfUpdare
+    #region OnSelfUpdate
     /// <summary>
     /// When the self-update service reports an update, the message loop of the current thread ends.
     /// Every exception is swallowed, so a failed check leaves the window running.
@@ -321,7 +321,7 @@ public partial class LoginViewModel : ObservableObject
     #endregion
 
     #region OnCheckDataSource
-    private Task TestConnectionSafe(System.Data.Common.DbConnection conn, Action progress, Action okAcction)
+    private Task TestConnectionSafe(System.Data.Common.DbConnection conn, Action progress, Action okAction)
     {
         using var cts = new CancellationTokenSource(3000);
 
@@ -331,7 +331,7 @@ public partial class LoginViewModel : ObservableObject
             {
                 conn.Open();
                 progress.Invoke();
-                okAcction.Invoke();
+                okAction.Invoke();
             }
             catch
             {
@@ -660,7 +660,7 @@ public partial class LoginViewModel : ObservableObject
                     var fileDest = Path.Combine(path1, file.FileName);
                     using var fileRead = File.OpenRead(fileDest);
                     using var md5 = MD5.Create();
-                    var hash = await CryptoUtils.ComputeHashAsyncX(
+                    var hash = await CryptoUtils.ComputeHashAsync(
                         md5,
                         fileRead,
                         token);
@@ -783,7 +783,7 @@ public partial class LoginViewModel : ObservableObject
         // The update target name is the entry name plus the application, with dots turned into
         // dashes. For example, PROD.X and APP give PROD-X-APP.
         var sn = dataSource.Name + "-" + Application;
-        if (await _updateService.RunUodate(conn1, Application, string.Empty, DataSource, SanitizeName(sn)))
+        if (await _updateService.RunUpdate(conn1, Application, string.Empty, DataSource, SanitizeName(sn)))
         {
             var startTime = string.Empty;
             var appdata = System.IO.Path.GetTempPath();
@@ -948,7 +948,7 @@ public partial class LoginViewModel : ObservableObject
                 var cr = Convert.ToString(rkey?.GetValue(credKey));
                 if (cr != null && cr.Length > 0)
                 {
-                    Password = CryptoUtils.Derypt(cr);
+                    Password = CryptoUtils.Decrypt(cr);
                 }
                 else
                 {
