@@ -31,9 +31,9 @@ public static class DbUtils
         // Identifiers cannot be bound as parameters, so each name keeps only its first
         // whitespace-separated token, stripped to letters, digits, '.' and '_'; e.g. "my_tab; drop
         // x" becomes "my_tab;" and then "my_tab".
-        string checkedTableName = CheckName2(tableName);
-        string checkedBlobColumnName = CheckName2(blobColumnName);
-        string checkedIdColumnName = CheckName2(idColumnName);
+        string checkedTableName = CleanName(tableName);
+        string checkedBlobColumnName = CleanName(blobColumnName);
+        string checkedIdColumnName = CleanName(idColumnName);
 
         using DbCommand cmd = conn.CreateCommand();
 
@@ -129,16 +129,16 @@ public static class DbUtils
         }
     }
 
-    private static string CheckName2(string str)
+    private static string CleanName(string str)
     {
-        return new string(CheckName(str).Where(c => char.IsLetterOrDigit(c) || c == '.' || c == '_').ToArray());
+        return new string(FirstWord(str).Where(c => char.IsLetterOrDigit(c) || c == '.' || c == '_').ToArray());
     }
 
     /// <summary>
     /// Null becomes empty, and Split() with no arguments splits on whitespace; for an empty input
     /// FirstOrDefault returns "", so the result is "".
     /// </summary>
-    private static string CheckName(string str) => (str ?? string.Empty).Split().FirstOrDefault() ?? string.Empty;
+    private static string FirstWord(string str) => (str ?? string.Empty).Split().FirstOrDefault() ?? string.Empty;
 
     public static bool IsOpen(this DbConnection connection)
     {

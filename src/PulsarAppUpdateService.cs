@@ -402,9 +402,9 @@ public class PulsarAppUpdateService
     public async Task DownloadBlobAsync(
         DbConnection conn, string tableName, string blobColumnName, string idColumnName, object id, Stream writer, CancellationToken cancellationToken, IProgress<int>? progress = null, ICryptoTransform hash = null)
     {
-        string tableNameValid = CheckName2(tableName);
-        string blobColumnNameValid = CheckName2(blobColumnName);
-        string idValid = CheckName2(idColumnName);
+        string tableNameValid = CleanName(tableName);
+        string blobColumnNameValid = CleanName(blobColumnName);
+        string idValid = CleanName(idColumnName);
 
         string cmdStr = $"select x.{blobColumnNameValid} from {tableNameValid} x where x.{idValid} = {ParameterPrefix}{"id"}";
 
@@ -478,13 +478,13 @@ public class PulsarAppUpdateService
         hash?.TransformFinalBlock([], 0, 0);
     }
 
-    static string CheckName2(string str)
+    static string CleanName(string str)
     {
-        var res = new string((CheckName(str)).Where(c => Char.IsLetterOrDigit(c) | c == '.' | c == '_').ToArray());
+        var res = new string((FirstWord(str)).Where(c => Char.IsLetterOrDigit(c) | c == '.' | c == '_').ToArray());
         return res;
     }
 
-    static string CheckName(string str)
+    static string FirstWord(string str)
     {
         return ((str ?? string.Empty).Split().FirstOrDefault() ?? string.Empty);
     }

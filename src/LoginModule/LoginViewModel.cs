@@ -342,7 +342,7 @@ public partial class LoginViewModel : ObservableObject
         return t;
     }
 
-    private async Task<string> TestConnectionSafe2(string ds, Action prog)
+    private async Task<string> TestConnectionSafe(string ds, Action prog)
     {
         using var conn1 = CreateConnection(ds);
 
@@ -444,7 +444,7 @@ public partial class LoginViewModel : ObservableObject
         return false;
     }
 
-    private async Task<bool> IsConnectionOkTimeoutAsync2(System.Data.Common.DbConnection conn)
+    private async Task<bool> IsConnectionOkTimeoutAsync(System.Data.Common.DbConnection conn)
     {
         await semaphore.WaitAsync();
         try
@@ -466,7 +466,7 @@ public partial class LoginViewModel : ObservableObject
         return false;
     }
 
-    private async Task<bool> IsConnectionOkTimeoutAsync3(string cs)
+    private async Task<bool> IsConnectionOkInLoadContextAsync(string cs)
     {
         await semaphore.WaitAsync();
         var context = new DevartLoadContext();
