@@ -6,10 +6,10 @@ namespace PulsarNetUpdater.Model
 {
     public record GA_APLIKACJE
     {
-        private string hx = string.Empty;
-        public string NAZWA_APLIK { get => hx; set => hx = value; }
-        private int? hy = null;
-        public int? CZY_NET { get => hy; set => hy = value; }
+        private string _nazwaAplik = string.Empty;
+        public string NAZWA_APLIK { get => _nazwaAplik; set => _nazwaAplik = value; }
+        private int? _czyNet = null;
+        public int? CZY_NET { get => _czyNet; set => _czyNet = value; }
         /// <summary>
         /// Returns NAZWA_APLIK, so controls that display items through ToString show that value.
         /// </summary>

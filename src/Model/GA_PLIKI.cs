@@ -7,18 +7,18 @@ namespace PulsarNetUpdater.Model
 {
     public record GA_PLIKI
     {
-        private int? hk = null;
-        public int? ID_PLIKU { get => hk; set => hk = value; }
-        private string hl = string.Empty;
-        public string NAZWA_PLIKU { get => hl; set => hl = value; }
-        private int? hm = null;
-        public int? ID_WERSJI_PLIKU_AKT { get => hm; set => hm = value; }
-        private string hn = string.Empty;
-        public string OPIS { get => hn; set => hn = value; }
-        private string ho = string.Empty;
-        public string NAZWA_APLIK { get => ho; set => ho = value; }
-        private int? hp = null;
-        public int? CZYNNOSC { get => hp; set => hp = value; }
+        private int? _idPliku = null;
+        public int? ID_PLIKU { get => _idPliku; set => _idPliku = value; }
+        private string _nazwaPliku = string.Empty;
+        public string NAZWA_PLIKU { get => _nazwaPliku; set => _nazwaPliku = value; }
+        private int? _idWersjiPlikuAkt = null;
+        public int? ID_WERSJI_PLIKU_AKT { get => _idWersjiPlikuAkt; set => _idWersjiPlikuAkt = value; }
+        private string _opis = string.Empty;
+        public string OPIS { get => _opis; set => _opis = value; }
+        private string _nazwaAplik = string.Empty;
+        public string NAZWA_APLIK { get => _nazwaAplik; set => _nazwaAplik = value; }
+        private int? _czynnosc = null;
+        public int? CZYNNOSC { get => _czynnosc; set => _czynnosc = value; }
         /// <summary>
         /// Returns NAZWA_PLIKU, so controls that display items through ToString show that value,
         /// which is empty when it was never set.

@@ -8,26 +8,26 @@ namespace PulsarNetUpdater.Model
 {
     public record GA_WERSJE
     {
-        private int? hq = null;
-        public int? ID_WERSJI_PLIKU { get => hq; set => hq = value; }
-        private int? hr = null;
-        public int? ID_PLIKU { get => hr; set => hr = value; }
-        private DateTime? hs = null;
-        public DateTime? DATA_WERSJI { get => hs; set => hs = value; }
+        private int? _idWersjiPliku = null;
+        public int? ID_WERSJI_PLIKU { get => _idWersjiPliku; set => _idWersjiPliku = value; }
+        private int? _idPliku = null;
+        public int? ID_PLIKU { get => _idPliku; set => _idPliku = value; }
+        private DateTime? _dataWersji = null;
+        public DateTime? DATA_WERSJI { get => _dataWersji; set => _dataWersji = value; }
         /// <summary>
-        /// ht has no initializer, so ROZMIAR_WERSJI reads 0 when unset, unlike the nullable id and
-        /// date fields, which read null.
+        /// _rozmiarWersji has no initializer, so ROZMIAR_WERSJI reads 0 when unset, unlike the
+        /// nullable id and date fields, which read null.
         /// </summary>
-        private long ht;
-        public long ROZMIAR_WERSJI { get => ht; set => ht = value; }
-        private string hu = string.Empty;
-        public string OPIS { get => hu; set => hu = value; }
-        private string hv = string.Empty;
+        private long _rozmiarWersji;
+        public long ROZMIAR_WERSJI { get => _rozmiarWersji; set => _rozmiarWersji = value; }
+        private string _opis = string.Empty;
+        public string OPIS { get => _opis; set => _opis = value; }
+        private string _crc32h = string.Empty;
         /// <summary>
         /// CRC32H and MD5H start as empty strings, never null, until a value is assigned.
         /// </summary>
-        public string CRC32H { get => hv; set => hv = value; }
-        private string hw = string.Empty;
-        public string MD5H { get => hw; set => hw = value; }
+        public string CRC32H { get => _crc32h; set => _crc32h = value; }
+        private string _md5h = string.Empty;
+        public string MD5H { get => _md5h; set => _md5h = value; }
     }
 }
