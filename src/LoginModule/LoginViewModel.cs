@@ -250,54 +250,54 @@ public partial class LoginViewModel : ObservableObject
         // Each distinct data-source string is probed once, so TNS entries that share a string
         // share one result.
         TnsEntry[] dataSources = [.. DataSourceItemsSource.Values];
-        var css = dataSources.Select(w => w.GetDataSourceString()).ToHashSet();
+        var dataSourceStrings = dataSources.Select(w => w.GetDataSourceString()).ToHashSet();
 
         using var pf = new UpdateProgressForm();
         // Each source normally advances the bar twice, so the maximum is twice the number of
         // distinct strings. For example, three sources give a maximum of 6.
-        pf.Maximum = css.Count * 2;
+        pf.Maximum = dataSourceStrings.Count * 2;
         pf.TitleText = "Sprawdzanie połączeń";
-        var ok = new HashSet<string>();
-        var css2 = new ConcurrentDictionary<string, string>();
+        var passed = new HashSet<string>();
+        var results = new ConcurrentDictionary<string, string>();
         // Probing starts in Shown so that the modal dialog is already visible. ShowDialog below
         // blocks until the handler calls FinishAndClose.
         pf.Shown += async (s, e) =>
         {
             await Task.Delay(100);
-            var ta = new List<Task>();
-            foreach (var cs in css)
+            var tasks = new List<Task>();
+            foreach (var cs in dataSourceStrings)
             {
                 // Every source is first seeded with an empty value. CheckAndAddAsync overwrites
                 // the value with the string on success, and the loop after WhenAll removes the
                 // entries that are still empty, leaving only sources that passed.
-                css2[cs] = string.Empty;
+                results[cs] = string.Empty;
             }
-            foreach (var cs in css)
+            foreach (var cs in dataSourceStrings)
             {
-                ta.Add(CheckAndAddAsync(cs, css2, () => pf.CurrentProgress++));
+                tasks.Add(CheckAndAddAsync(cs, results, () => pf.CurrentProgress++));
             }
-            await Task.WhenAll(ta);
-            foreach (var cs in css2.Keys.ToArray())
+            await Task.WhenAll(tasks);
+            foreach (var cs in results.Keys.ToArray())
             {
-                if (string.IsNullOrEmpty(css2[cs]))
+                if (string.IsNullOrEmpty(results[cs]))
                 {
-                    css2.TryRemove(cs, out _);
+                    results.TryRemove(cs, out _);
                 }
             }
-            css = [.. css.Where(css2.ContainsKey)];
+            dataSourceStrings = [.. dataSourceStrings.Where(results.ContainsKey)];
             await Task.Delay(100);
             await pf.FinishAndClose(CancellationToken.None);
         };
         pf.ShowDialog();
 
-        // css2 now holds only the strings that passed both checks.
-        foreach (var item in css2)
+        // results now holds only the strings that passed both checks.
+        foreach (var item in results)
         {
-            ok.Add(item.Key);
+            passed.Add(item.Key);
         }
         // Keeps every TnsEntry whose string passed, duplicates included. GroupBy on GetId then
         // keeps the first entry for each id.
-        dataSources = dataSources.Where(w => ok.Contains(w.GetDataSourceString())).ToArray();
+        dataSources = dataSources.Where(w => passed.Contains(w.GetDataSourceString())).ToArray();
 
         var ds = dataSources.GroupBy(p => p.GetId())
             .ToDictionary(p => p.Key, p => p.First());
@@ -374,24 +374,25 @@ public partial class LoginViewModel : ObservableObject
     /// <summary>
     /// A two-stage probe: a 500 ms TCP connect to the listener, then a full sign-in in a child
     /// process. A closed port still calls progress a second time, so each source moves the bar by
-    /// exactly two. A string that SplitDataSource rejects adds no progress and stays empty in css2.
+    /// exactly two. A string that SplitDataSource rejects adds no progress and stays empty in
+    /// results.
     /// </summary>
-    private async Task CheckAndAddAsync(string cs, ConcurrentDictionary<string, string> css2, Action progress)
+    private async Task CheckAndAddAsync(string cs, ConcurrentDictionary<string, string> results, Action progress)
     {
-        if (OracleUtils.SplitDataSource(cs, out var ip, out var port, out var _))
+        if (OracleUtils.SplitDataSource(cs, out var host, out var port, out var _))
         {
-            var t1 = await IsPortOpenStrictTimeoutAsync(ip, port, 500);
+            var portOpen = await IsPortOpenStrictTimeoutAsync(host, port, 500);
             progress.Invoke();
 
-            if (t1)
+            if (portOpen)
             {
                 // The sign-in runs in a separate process, so a stalled open is cut off by the 5 s
                 // kill in CheckConnectionByProcess.
-                var t2 = await CheckConnectionByProcess(cs);
+                var connected = await CheckConnectionByProcess(cs);
                 progress.Invoke();
-                if (t2)
+                if (connected)
                 {
-                    css2[cs] = cs;
+                    results[cs] = cs;
                 }
             }
             else
@@ -550,8 +551,8 @@ public partial class LoginViewModel : ObservableObject
         };
 
         using var process = Process.Start(startInfo);
-        var t1 = process.WaitForExitAsync();
-        if (await Task.WhenAny(t1, Task.Delay(5000)) == t1)
+        var exitTask = process.WaitForExitAsync();
+        if (await Task.WhenAny(exitTask, Task.Delay(5000)) == exitTask)
         {
             await process.StandardOutput.ReadToEndAsync();
             return process.ExitCode == 0;
@@ -575,8 +576,8 @@ public partial class LoginViewModel : ObservableObject
 
         // The service name is the last '/' segment of the source before '#'. For example,
         // host:1521/ORCL#PROD gives ORCL, which names the cache folder.
-        var ip = ExtractDataSource(this.DataSource).Split('/', StringSplitOptions.RemoveEmptyEntries);
-        var sn = ip.Last();
+        var dataSourceParts = ExtractDataSource(this.DataSource).Split('/', StringSplitOptions.RemoveEmptyEntries);
+        var serviceName = dataSourceParts.Last();
 
         // Signs in with the user's own name and password, unlike the probes, which use the fixed
         // service account.
@@ -622,10 +623,10 @@ public partial class LoginViewModel : ObservableObject
                            and p.CZYNNOSC in (1, 2)", queryParams2)).ToArray();
 
             // One cache folder per service name, under the roaming application-data folder.
-            var path1 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Pulsar", "PulsarLauncher", sn);
-            if (!Directory.Exists(path1))
+            var cachePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Pulsar", "PulsarLauncher", serviceName);
+            if (!Directory.Exists(cachePath))
             {
-                Directory.CreateDirectory(path1);
+                Directory.CreateDirectory(cachePath);
             }
 
             // Only rows with action 1 are synced; rows with action 2 are read but dropped here.
@@ -633,31 +634,31 @@ public partial class LoginViewModel : ObservableObject
 
             // Take(0).ToList() creates empty lists typed like the query's tuple elements.
             var toGo = files.Take(0).ToList();
-            var toAdd = files.Take(0).ToList();
+            var toCheckHash = files.Take(0).ToList();
 
             // A missing file or a size mismatch goes straight to download. Files with a matching
             // size are only candidates and still face the MD5 check.
             foreach (var file in files)
             {
-                var fileDest = Path.Combine(path1, file.FileName);
+                var fileDest = Path.Combine(cachePath, file.FileName);
                 if (!File.Exists(fileDest) || new FileInfo(fileDest).Length != file.FileSize)
                 {
                     toGo.Add(file);
                     continue;
                 }
-                toAdd.Add(file);
+                toCheckHash.Add(file);
             }
 
             // sprawdź md5
-            if (toAdd.Count > 0)
+            if (toCheckHash.Count > 0)
             {
-                ProgressMaximum = toAdd.Sum(w => (int)w.FileSize);
+                ProgressMaximum = toCheckHash.Sum(w => (int)w.FileSize);
 
                 // Candidates are hashed in parallel. toGo is a plain List, so additions to it are
                 // made under a lock.
-                await Parallel.ForEachAsync(toAdd, async (file, ct) =>
+                await Parallel.ForEachAsync(toCheckHash, async (file, ct) =>
                 {
-                    var fileDest = Path.Combine(path1, file.FileName);
+                    var fileDest = Path.Combine(cachePath, file.FileName);
                     using var fileRead = File.OpenRead(fileDest);
                     using var md5 = MD5.Create();
                     var hash = await CryptoUtils.ComputeHashAsync(
@@ -695,13 +696,13 @@ public partial class LoginViewModel : ObservableObject
 
             // Iterates over a copy because matched entries are removed from toGo. A cached copy
             // named by the expected hash overwrites the target file.
-            foreach (var toGo2 in toGo.ToArray())
+            foreach (var file in toGo.ToArray())
             {
-                var fileDest = Path.Combine(downloadsPath, toGo2.Md5Hash);
+                var fileDest = Path.Combine(downloadsPath, file.Md5Hash);
                 if (File.Exists(fileDest))
                 {
-                    File.Copy(fileDest, Path.Combine(path1, toGo2.FileName), true);
-                    toGo.Remove(toGo2);
+                    File.Copy(fileDest, Path.Combine(cachePath, file.FileName), true);
+                    toGo.Remove(file);
                     continue;
                 }
             }
@@ -747,7 +748,7 @@ public partial class LoginViewModel : ObservableObject
                             continue;
                         }
                         fw.Close();
-                        File.Copy(fileDest, Path.Combine(path1, file.FileName), true);
+                        File.Copy(fileDest, Path.Combine(cachePath, file.FileName), true);
                     }
                 }
             }
@@ -782,21 +783,21 @@ public partial class LoginViewModel : ObservableObject
 
         // The update target name is the entry name plus the application, with dots turned into
         // dashes. For example, PROD.X and APP give PROD-X-APP.
-        var sn = dataSource.Name + "-" + Application;
-        if (await _updateService.RunUpdate(conn1, Application, string.Empty, DataSource, SanitizeName(sn)))
+        var uniqueName = dataSource.Name + "-" + Application;
+        if (await _updateService.RunUpdate(conn1, Application, string.Empty, DataSource, SanitizeName(uniqueName)))
         {
             var startTime = string.Empty;
-            var appdata = System.IO.Path.GetTempPath();
-            var tempFile = System.IO.Path.Combine(appdata, "4F30CC59A263447F9418E2C46CD0F634.txt");
+            var tempPath = System.IO.Path.GetTempPath();
+            var tempFile = System.IO.Path.Combine(tempPath, "4F30CC59A263447F9418E2C46CD0F634.txt");
             // After a successful update, the marker keeps any text before '@' in its first
             // non-blank line and replaces the rest with the source. For example, abc@old becomes
             // abc@host:1521/ORCL.
             if (System.IO.File.Exists(tempFile))
             {
-                var fline = System.IO.File.ReadAllLines(tempFile).Where(w => !string.IsNullOrWhiteSpace(w)).FirstOrDefault() ?? string.Empty;
-                if (fline.IndexOf('@') > -1)
+                var firstLine = System.IO.File.ReadAllLines(tempFile).Where(w => !string.IsNullOrWhiteSpace(w)).FirstOrDefault() ?? string.Empty;
+                if (firstLine.IndexOf('@') > -1)
                 {
-                    startTime = fline.Substring(0, fline.IndexOf('@'));
+                    startTime = firstLine.Substring(0, firstLine.IndexOf('@'));
                 }
             }
             System.IO.File.WriteAllText(tempFile, startTime + "@" + ExtractDataSource(DataSource));
@@ -823,22 +824,22 @@ public partial class LoginViewModel : ObservableObject
         var files = Directory.GetFiles(downloadsPath);
         if (files != null && files.Length > 0)
         {
-            var files2 = files.ToDictionary(p => p, p => string.Empty);
+            var hashes = files.ToDictionary(p => p, p => string.Empty);
             // oblicz hash wszystkiego
             // Runs over a copy: on .NET Framework, writing a value counts as changing the
             // dictionary, which would end an enumeration of the dictionary itself.
-            await Parallel.ForEachAsync(files2.ToArray(), async (f, c) =>
+            await Parallel.ForEachAsync(hashes.ToArray(), async (f, c) =>
             {
-                using var fo = new MemoryStream(File.ReadAllBytes(f.Key));
+                using var stream = new MemoryStream(File.ReadAllBytes(f.Key));
                 using var filestore = File.OpenRead(f.Key);
-                files2[f.Key] = BitConverter.ToString(await MD5.HashDataAsync(fo, c)).Replace("-", string.Empty);
+                hashes[f.Key] = BitConverter.ToString(await MD5.HashDataAsync(stream, c)).Replace("-", string.Empty);
             });
 
             // porównaj
-            foreach (var f in files2)
+            foreach (var f in hashes)
             {
-                var fn1 = Path.GetFileName(f.Key);
-                if (!string.Equals(fn1, f.Value, StringComparison.CurrentCultureIgnoreCase))
+                var fileName = Path.GetFileName(f.Key);
+                if (!string.Equals(fileName, f.Value, StringComparison.CurrentCultureIgnoreCase))
                 {
                     File.Delete(f.Key);
                 }
@@ -965,11 +966,11 @@ public partial class LoginViewModel : ObservableObject
         // An empty password is never saved, so a previously stored one stays.
         if (!string.IsNullOrEmpty(this.Password))
         {
-            var p1 = CryptoUtils.Encrypt(this.Password);
+            var encrypted = CryptoUtils.Encrypt(this.Password);
             var subKey = "SOFTWARE\\Pulsar\\Cred";
             using var rkey = Registry.CurrentUser.CreateSubKey(subKey);
             var credKey = this.UserName + "@" + ExtractDataSource(this.DataSource);
-            rkey?.SetValue(credKey, p1);
+            rkey?.SetValue(credKey, encrypted);
         }
     }
 
@@ -978,11 +979,11 @@ public partial class LoginViewModel : ObservableObject
     /// </summary>
     private void SaveDataSourceInReg()
     {
-        var sd = this.UserName + "@" + this.DataSource;
+        var loginData = this.UserName + "@" + this.DataSource;
         var subKey = "SOFTWARE\\Pulsar";
-        var dsn = "LastLoginData";
+        var valueName = "LastLoginData";
         using var rkey = Registry.CurrentUser.CreateSubKey(subKey);
-        rkey?.SetValue(dsn, sd);
+        rkey?.SetValue(valueName, loginData);
     }
 
     /// <summary>
@@ -992,17 +993,17 @@ public partial class LoginViewModel : ObservableObject
     private void RestoreLastLoginData()
     {
         var subKey = "SOFTWARE\\Pulsar";
-        var dsn = "LastLoginData";
+        var valueName = "LastLoginData";
         using (var rkey = Registry.CurrentUser.OpenSubKey(subKey))
         {
-            var ll = Convert.ToString(rkey?.GetValue(dsn));
-            if (ll != null && ll.Length > 0)
+            var loginData = Convert.ToString(rkey?.GetValue(valueName));
+            if (loginData != null && loginData.Length > 0)
             {
-                var ls = ll.Split("@");
-                if (ls != null && ls.Length == 2)
+                var parts = loginData.Split("@");
+                if (parts != null && parts.Length == 2)
                 {
-                    this.UserName = ls[0];
-                    var ds = ls[1];
+                    this.UserName = parts[0];
+                    var ds = parts[1];
                     if (this.DataSourceItemsSource.ContainsKey(ds))
                     {
                         this.DataSource = ds;
