@@ -27,15 +27,15 @@ internal static class Program
         var args = Environment.GetCommandLineArgs();
 
         //Check if the connection is valid
-        var conn = args.FirstOrDefault(w => w.Contains('=') && "-cc".Equals(w[..w.IndexOf("=")].Trim(), StringComparison.OrdinalIgnoreCase));
+        var connArg = args.FirstOrDefault(w => w.Contains('=') && "-cc".Equals(w[..w.IndexOf("=")].Trim(), StringComparison.OrdinalIgnoreCase));
         // A match needs "-cc", in any case and with spaces trimmed, before the first '='. The
         // value after '=' goes to OracleUtils.SplitDataSource, and the test runs only when that
         // call succeeds.
-        if (conn?.Length > 0)
+        if (connArg?.Length > 0)
         {
             // RemoveEmptyEntries plus the Length == 2 check means an empty value, or one
             // containing another '=', is skipped and falls through to the next mode.
-            var connArgs = conn.Split('=', StringSplitOptions.RemoveEmptyEntries);
+            var connArgs = connArg.Split('=', StringSplitOptions.RemoveEmptyEntries);
             if (connArgs?.Length == 2)
             {
                 if (OracleUtils.SplitDataSource(connArgs[1].Trim(), out string? host, out int port, out string? serviceName))
@@ -53,11 +53,11 @@ internal static class Program
 
                     try
                     {
-                        using OracleConnection c = new OracleConnection(connStr.ConnectionString);
+                        using OracleConnection conn = new OracleConnection(connStr.ConnectionString);
                         // Gives up after five seconds. A timeout or any connection error surfaces
                         // from Wait as an exception and maps to Fail.
                         CancellationTokenSource cts = new CancellationTokenSource(TimeSpan.FromSeconds(5));
-                        c.OpenAsync(cts.Token).Wait();
+                        conn.OpenAsync(cts.Token).Wait();
                         return (int)ExitCodes.Success;
                     }
                     catch (Exception)
@@ -148,14 +148,14 @@ internal static class Program
                 var destFilename = fileName + ".new";
                 File.Copy(Environment.ProcessPath!, destFilename, true);
                 File.Replace(destFilename, fileName, null);
-                List<string> argss = [];
+                List<string> forwardedArgs = [];
                 // Forwards the remaining arguments without the -update one, as an argument list;
                 // e.g. "-update=C:\a.exe -d PROD -y" relaunches the target with "-d PROD -y".
                 foreach (var arg in args[1..].ToArray())
                 {
                     if (!arg.StartsWith("-update=", StringComparison.OrdinalIgnoreCase))
                     {
-                        argss.Add(arg);
+                        forwardedArgs.Add(arg);
                     }
                 }
                 var startInfo = new ProcessStartInfo
@@ -164,7 +164,7 @@ internal static class Program
                     WorkingDirectory = Path.GetDirectoryName(fileName),
                     UseShellExecute = true
                 };
-                argss.ForEach(startInfo.ArgumentList.Add);
+                forwardedArgs.ForEach(startInfo.ArgumentList.Add);
                 Process.Start(startInfo);
                 return (int)ExitCodes.Success;
             }
@@ -263,7 +263,7 @@ internal static class Program
         // processes without a readable path are dropped.
         using var searcher = new System.Management.ManagementObjectSearcher("SELECT ProcessId, Name, ExecutablePath FROM Win32_Process");
         using var processObjects = searcher.Get();
-        ProcessInfo[] localByName = processObjects
+        ProcessInfo[] processList = processObjects
                                     .OfType<System.Management.ManagementObject>()
                                     .Select(w =>
                                     {
@@ -285,7 +285,7 @@ internal static class Program
         // Keeps processes whose executable path equals filePath, ignoring case. A file therefore
         // counts as locked while something is running from it, and a relative or differently
         // written path will not match.
-        Parallel.ForEach(localByName.Where(w => !failed.ContainsKey(w.Id)), process =>
+        Parallel.ForEach(processList.Where(w => !failed.ContainsKey(w.Id)), process =>
         {
             try
             {

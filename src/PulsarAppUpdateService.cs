@@ -105,11 +105,11 @@ public class PulsarAppUpdateService
             {
                 var totalSize = toCheckHash.Values.Sum(w => w.FileSize);
 
-                long bytesRead1 = 0;
+                long bytesHashed = 0;
                 var progress = new Progress<long>(b =>
                 {
-                    bytesRead1 += b;
-                    pf.CurrentProgress = bytesRead1;
+                    bytesHashed += b;
+                    pf.CurrentProgress = bytesHashed;
                 });
 
                 pf.Maximum = totalSize;
@@ -193,7 +193,7 @@ public class PulsarAppUpdateService
             return toGoSorted.Length;
         }
 
-        pf.Shown += async (s2, e2) =>
+        pf.Shown += async (s, e) =>
         {
             // Calculate files that are already downloaded
             await ExecuteHashChecks();
@@ -242,7 +242,7 @@ public class PulsarAppUpdateService
             pf.CurrentProgress = 0;
             pf.Maximum = toExtract.Sum(w => w.ZipContentSize);
 
-            IProgress<long> prog1 = new Progress<long>(size => pf.CurrentProgress += size);
+            IProgress<long> extractProgress = new Progress<long>(size => pf.CurrentProgress += size);
 
             pf.TitleText = "Odpakowywanie i weryfikacja plików";
             pf.Synchronize();
@@ -251,7 +251,7 @@ public class PulsarAppUpdateService
             foreach (var task in toExtract)
             {
                 pf.ProgressBarText = Path.GetFileName(task.ZipFilePath);
-                await ZipComparer.CompareAndExtract(task.ZipFilePath, task.DestinationDirectory, prog1);
+                await ZipComparer.CompareAndExtract(task.ZipFilePath, task.DestinationDirectory, extractProgress);
             }
 
             foreach (var extractedDir in zips.Select(w => Path.Combine(updateDownloadDir, Path.GetFileNameWithoutExtension(w).Replace(".", "_"))))
