@@ -88,39 +88,39 @@ public class TnsParser
 		// "=(...(HOST=h)...))C=(" and "=(...))", so piece i-1 holds the names for the block in
 		// piece i. A failover list "A=(DESCRIPTION_LIST=(DESCRIPTION=...)(DESCRIPTION=...))" is read
 		// as "A=((DESCRIPTION=...)(DESCRIPTION=...))", so A gets its first description.
-		var lines = Regex.Replace(text, @"\s+", string.Empty).ToUpper().Replace("DESCRIPTION_LIST=(", "(").Split(["DESCRIPTION"], StringSplitOptions.RemoveEmptyEntries);
-		List<Tuple<string, string>> names2Parts = new();
+		var pieces = Regex.Replace(text, @"\s+", string.Empty).ToUpper().Replace("DESCRIPTION_LIST=(", "(").Split(["DESCRIPTION"], StringSplitOptions.RemoveEmptyEntries);
+		List<Tuple<string, string>> namesAndBlocks = new();
 
-		if (lines.Length > 1)
+		if (pieces.Length > 1)
 		{
-			for (int i = 1; i < lines.Length; i++)
+			for (int i = 1; i < pieces.Length; i++)
 			{
-				string descriptionRest = string.Empty;
-				string namesPrevLine = lines[i - 1];
-				string descriptionLine = lines[i];
+				string block = string.Empty;
+				string namesPiece = pieces[i - 1];
+				string descriptionPiece = pieces[i];
 				// Names lie between the last ')' of the previous piece (or its start, since
 				// -1+1=0) and its last '='. In the example, "A,B=(" gives "A,B", and the second
 				// piece gives "C". A piece whose last '=' lies before its last ')' ends inside an
 				// entry with several descriptions and gives no names.
-				int firstEqualSignIndex0 = namesPrevLine.LastIndexOf(')') + 1;
-				int lastEqualSignIndex = namesPrevLine.LastIndexOf('=');
-				string[] nameStrings = namesPrevLine.Substring(firstEqualSignIndex0, Math.Max(0, lastEqualSignIndex - firstEqualSignIndex0)).Split(',', StringSplitOptions.RemoveEmptyEntries);
+				int namesStart = namesPiece.LastIndexOf(')') + 1;
+				int namesEnd = namesPiece.LastIndexOf('=');
+				string[] nameStrings = namesPiece.Substring(namesStart, Math.Max(0, namesEnd - namesStart)).Split(',', StringSplitOptions.RemoveEmptyEntries);
 				string.Join(", ", nameStrings.Select(p => p.Trim()));
 
 				// The block runs from the first '(' to the last ')', which cuts off the trailing
 				// "C=(" that belongs to the next entry.
-				int firstEqualSignIndex1 = descriptionLine.IndexOf('(');
-				int lastEqualSignIndex1 = descriptionLine.LastIndexOf(')') + 1;
-				descriptionRest = descriptionLine.Substring(firstEqualSignIndex1, lastEqualSignIndex1 - firstEqualSignIndex1);
+				int blockStart = descriptionPiece.IndexOf('(');
+				int blockEnd = descriptionPiece.LastIndexOf(')') + 1;
+				block = descriptionPiece.Substring(blockStart, blockEnd - blockStart);
 
 				foreach (string namePart in nameStrings.Distinct())
 				{
-					names2Parts.Add(Tuple.Create(namePart.Trim(), descriptionRest));
+					namesAndBlocks.Add(Tuple.Create(namePart.Trim(), block));
 				}
 			}
 		}
 
-		foreach (var names2PartsItem in names2Parts)
+		foreach (var nameAndBlock in namesAndBlocks)
 		{
 			string host = string.Empty;
 			int port = 1521;
@@ -130,7 +130,7 @@ public class TnsParser
 
 			// Splitting on both parentheses leaves KEY=VALUE fragments. The first fragment for
 			// each key wins, so only the first address's HOST and PORT are used.
-			var parts = names2PartsItem.Item2.Split(['(', ')'], StringSplitOptions.RemoveEmptyEntries)
+			var parts = nameAndBlock.Item2.Split(['(', ')'], StringSplitOptions.RemoveEmptyEntries)
 												.Where(p => p.Contains('='))
 												.ToArray();
 			var hostPart = parts.FirstOrDefault(p => p.StartsWith("HOST="));
@@ -163,7 +163,7 @@ public class TnsParser
 				Port = port,
 				ServiceName = serviceName,
 				SystemIdentifier = sid,
-				Name = names2PartsItem.Item1,
+				Name = nameAndBlock.Item1,
 				Protocol = protocol,
 			};
 
