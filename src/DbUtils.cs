@@ -112,7 +112,7 @@ public static class DbUtils
             {
                 // A null output buffer only advances the hash state; the caller produces the final
                 // value with TransformFinalBlock.
-                hash.TransformBlock(data, 0, data.Length, null!, 0);
+                hash.TransformBlock(data, 0, data.Length, null, 0);
             }
             await semaphore.WaitAsync();
             Console.WriteLine();
@@ -189,7 +189,7 @@ public static class DbUtils
         {
             parameter.DbType = DbType.String;
         }
-        else if ((NumericTypes.Contains(type)))
+        else if (NumericTypes.Contains(type))
         {
             parameter.DbType = DbType.Decimal;
         }

@@ -151,7 +151,7 @@ internal static class Program
                 List<string> forwardedArgs = [];
                 // Forwards the remaining arguments without the -update one, as an argument list;
                 // e.g. "-update=C:\a.exe -d PROD -y" relaunches the target with "-d PROD -y".
-                foreach (var arg in args[1..].ToArray())
+                foreach (var arg in args[1..])
                 {
                     if (!arg.StartsWith("-update=", StringComparison.OrdinalIgnoreCase))
                     {
@@ -233,7 +233,6 @@ internal static class Program
         // Parsing does not invoke the command. Options left out yield empty strings and false.
         var result = rootCommand.Parse(args[1..]);
 
-        var errors = result.Errors;
         return new AppParams
         {
             DefaultDatabaseName = result.GetValue(databaseOption) ?? string.Empty,
@@ -289,7 +288,7 @@ internal static class Program
         {
             try
             {
-                if (process!.ExecutablePath.Equals(filePath, StringComparison.OrdinalIgnoreCase))
+                if (process.ExecutablePath.Equals(filePath, StringComparison.OrdinalIgnoreCase))
                 {
                     processes.Add(process);
                 }

@@ -114,7 +114,7 @@ public class PulsarAppUpdateService
 
                 pf.Maximum = totalSize;
 
-                Progress.TotalSteps = toCheckHash.Values.Sum(w => (int?)w.FileSize).GetValueOrDefault();
+                Progress.TotalSteps = toCheckHash.Values.Sum(w => (int)w.FileSize);
 
                 foreach (var file in toCheckHash)
                 {
@@ -406,7 +406,7 @@ public class PulsarAppUpdateService
         string blobColumnNameValid = CleanName(blobColumnName);
         string idValid = CleanName(idColumnName);
 
-        string cmdStr = $"select x.{blobColumnNameValid} from {tableNameValid} x where x.{idValid} = {ParameterPrefix}{"id"}";
+        string cmdStr = $"select x.{blobColumnNameValid} from {tableNameValid} x where x.{idValid} = {ParameterPrefix}id";
 
         using var cmd = conn.CreateCommand();
         cmd.CommandText = cmdStr;
@@ -480,13 +480,12 @@ public class PulsarAppUpdateService
 
     static string CleanName(string str)
     {
-        var res = new string((FirstWord(str)).Where(c => Char.IsLetterOrDigit(c) | c == '.' | c == '_').ToArray());
-        return res;
+        return new string(FirstWord(str).Where(c => Char.IsLetterOrDigit(c) | c == '.' | c == '_').ToArray());
     }
 
     static string FirstWord(string str)
     {
-        return ((str ?? string.Empty).Split().FirstOrDefault() ?? string.Empty);
+        return (str ?? string.Empty).Split().FirstOrDefault() ?? string.Empty;
     }
 
     private static void PrepareCommand(DbCommand cmd)
@@ -596,7 +595,7 @@ public class PulsarAppUpdateService
         public string FileName { get; set; } = string.Empty;
     }
 
-    public record ZipExtractionTask()
+    public record ZipExtractionTask
     {
         public string ZipFilePath { get; init; } = string.Empty;
 

@@ -13,6 +13,7 @@ using CommunityToolkit.Mvvm.Input;
 using Dapper;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Win32;
+using PulsarLauncherMini;
 using PulsarNetUpdater.Model;
 using PulsarNetUpdater.SelfUpdateService;
 using PulsarNetUpdater.TNSReaderService;
@@ -221,8 +222,7 @@ public partial class LoginViewModel : ObservableObject
     {
         try
         {
-            var r = await _selfUpdateService.CheckUpdate();
-            if (r)
+            if (await _selfUpdateService.CheckUpdate())
             {
                 System.Windows.Forms.Application.ExitThread();
             }
@@ -555,7 +555,7 @@ public partial class LoginViewModel : ObservableObject
         if (await Task.WhenAny(exitTask, Task.Delay(5000)) == exitTask)
         {
             await process.StandardOutput.ReadToEndAsync();
-            return process.ExitCode == 0;
+            return process.ExitCode == (int)ExitCodes.Success;
         }
         process.Kill(true);
         return false;
@@ -597,16 +597,8 @@ public partial class LoginViewModel : ObservableObject
             // the registry saves.
             await Task.Run(conn.OpenAsync, token).WaitAsync(TimeSpan.FromSeconds(10), _token.Value);
 
-            object queryParams1 = new
-            {
-                UserName = "PULSAR"
-            };
-            var res1 = await conn.QueryFirstOrDefaultAsync($@"select c.* from PLT_SL_UZYTKOWNICY c where c.baza_nazwa = :UserName", queryParams1);
+            await conn.QueryFirstOrDefaultAsync($@"select c.* from PLT_SL_UZYTKOWNICY c where c.baza_nazwa = :UserName", new { UserName = "PULSAR" });
 
-            object queryParams2 = new
-            {
-                AppName = "PULSAR_NET"
-            };
             // Reads the file rows for the fixed application name with action 1 or 2, each joined
             // to its current version for hash, date and size.
             var files = (await conn.QueryAsync<(string FileName, int Action, int CurrentVersionId, string? Md5Hash, DateTime IssueDate, long FileSize)>(
@@ -620,7 +612,7 @@ public partial class LoginViewModel : ObservableObject
                           from GA_PLIKI p
                           left join GA_WERSJE w on w.ID_WERSJI_PLIKU = p.ID_WERSJI_PLIKU_AKT
                          where p.NAZWA_APLIK = :AppName
-                           and p.CZYNNOSC in (1, 2)", queryParams2)).ToArray();
+                           and p.CZYNNOSC in (1, 2)", new { AppName = "PULSAR_NET" })).ToArray();
 
             // One cache folder per service name, under the roaming application-data folder.
             var cachePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Pulsar", "PulsarLauncher", serviceName);
@@ -831,7 +823,6 @@ public partial class LoginViewModel : ObservableObject
             await Parallel.ForEachAsync(hashes.ToArray(), async (f, c) =>
             {
                 using var stream = new MemoryStream(File.ReadAllBytes(f.Key));
-                using var filestore = File.OpenRead(f.Key);
                 hashes[f.Key] = BitConverter.ToString(await MD5.HashDataAsync(stream, c)).Replace("-", string.Empty);
             });
 

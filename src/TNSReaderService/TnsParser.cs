@@ -105,7 +105,6 @@ public class TnsParser
 				int namesStart = namesPiece.LastIndexOf(')') + 1;
 				int namesEnd = namesPiece.LastIndexOf('=');
 				string[] nameStrings = namesPiece.Substring(namesStart, Math.Max(0, namesEnd - namesStart)).Split(',', StringSplitOptions.RemoveEmptyEntries);
-				string.Join(", ", nameStrings.Select(p => p.Trim()));
 
 				// The block runs from the first '(' to the last ')', which cuts off the trailing
 				// "C=(" that belongs to the next entry.
