@@ -1015,8 +1015,8 @@ public partial class LoginViewModel : ObservableObject
     }
 
     /// <summary>
-    /// 5. Przy starcie okna odczytuj ostatnio użyte źródło danych z klucza:
-    ///    HKCU\SOFTWARE\Pulsar "SelectedDataSource".
+    /// Przy starcie okna odczytuj ostatnio użyte źródło danych z klucza:
+    /// HKCU\SOFTWARE\Pulsar "SelectedDataSource".
     /// </summary>
     public void RestoreDataSource()
     {
@@ -1102,9 +1102,9 @@ public partial class LoginViewModel : ObservableObject
         }
     }
     /// <summary>
-    /// 6. Przy zmianie wartości w polu "Application" przechowuj wartość 
-    ///    w kluczu rejestru:
-    ///    HKCU\SOFTWARE\Pulsar "SelectedAppName".
+    /// Przy zmianie wartości w polu "Application" przechowuj wartość
+    /// w kluczu rejestru:
+    /// HKCU\SOFTWARE\Pulsar "SelectedAppName".
     /// </summary>
     public void SaveAppName()
     {
@@ -1124,8 +1124,8 @@ public partial class LoginViewModel : ObservableObject
     }
 
     /// <summary>
-    /// 7. Sprawdzaj czy w tej aplikacji jest dostępna aplikacja z "SelectedAppName".
-    ///    Jeżeli jej nie ma to ustaw wartość dostępnej (pierwszej).
+    /// Sprawdzaj czy w tej aplikacji jest dostępna aplikacja z "SelectedAppName".
+    /// Jeżeli jej nie ma to ustaw wartość dostępnej (pierwszej).
     /// </summary>
     public void CheckAppName()
     {
